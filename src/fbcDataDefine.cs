@@ -33,7 +33,7 @@ namespace MiniBar2k.Common {
     public delegate void fbuiFormEvent(object sender);
 
     // ---------------- ENUM ------------------
-    public enum fbcThreadState { connecting, connected, disconnecting, disconnected }
+    public enum fbcThreadState { connecting, connected, disconnecting, disconnected, syncing }
     /// <summary>
     /// The order values run from zero, so def is the default value of an unset field of this type.
     /// </summary>
