@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
@@ -35,6 +36,11 @@ namespace MiniBar2k.Common
             title.Dock = DockStyle.Top;
             playlistgrid.Dock = DockStyle.Fill;
             playlistgrid.ReadOnly = true;
+            // Mono's DataGrid keeps the rows selected in one list when another is bound, and its
+            // next click reaches for rows that may be gone: they are forgotten on each rebind.
+            FieldInfo selectedrows = typeof(DataGrid).GetField("selected_rows", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (selectedrows != null)
+                playlistgrid.DataSourceChanged += delegate { ((Hashtable)selectedrows.GetValue(playlistgrid)).Clear(); };
             Controls.AddRange(new Control[] { playlistgrid, bar, title });
 
             Menu = new MainMenu();

@@ -188,6 +188,7 @@ namespace MiniBar2k.Tests
                 s.Connect();
                 ContextMenu menu = s.form.playlistgrid.ContextMenu;
                 s.form.playlistgrid.CurrentRowIndex = 1;
+                s.form.playlistgrid.Select(1);
                 Session.Raise(menu, "OnPopup", EventArgs.Empty);
                 Assert.True(menu.MenuItems[1].Enabled);
                 Assert.False(menu.MenuItems[2].Enabled);
@@ -196,7 +197,8 @@ namespace MiniBar2k.Tests
 
                 s.Click("Foobar", "Playlists", "Queue");
                 Assert.True(Session.Pump(() => s.Grid != null && s.Grid.Count == 1));
-                s.form.playlistgrid.CurrentRowIndex = 0;
+                Rectangle row = s.form.playlistgrid.GetCellBounds(0, 0);
+                Session.Raise(s.form.playlistgrid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, row.X - 4, row.Y + 2, 0));
                 Session.Raise(menu, "OnPopup", EventArgs.Empty);
                 Assert.True(menu.MenuItems[2].Enabled);
                 menu.MenuItems[2].PerformClick();
