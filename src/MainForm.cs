@@ -35,7 +35,6 @@ namespace MiniBar2k.Common
             Place(bar, status, 220, 2, 18).BorderStyle = BorderStyle.FixedSingle;
             title.Dock = DockStyle.Top;
             playlistgrid.Dock = DockStyle.Fill;
-            playlistgrid.ReadOnly = true;
             // Mono's DataGrid keeps the rows selected in one list when another is bound, and its
             // next click reaches for rows that may be gone: they are forgotten on each rebind.
             FieldInfo selectedrows = typeof(DataGrid).GetField("selected_rows", BindingFlags.NonPublic | BindingFlags.Instance);

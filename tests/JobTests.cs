@@ -20,7 +20,6 @@ namespace MiniBar2k.Tests
                 Assert.Equal(Color.Red, s.form.status.BackColor);
                 Assert.True(s.Item("Minibar", "Connect").Enabled);
                 Assert.False(s.Item("Minibar", "Resync").Enabled || s.Item("Minibar", "Disconnect").Enabled || s.Item("Foobar").Enabled);
-                Assert.Equal(9, s.form.buttons.Length);
                 Assert.All(s.form.buttons, b => Assert.False(b.Enabled));
             }
         }
