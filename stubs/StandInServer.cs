@@ -118,11 +118,12 @@ namespace MiniBar2k.Common
                 case "list":
                 case "search":
                     int list = Index(a[1], Lists.Count - 1, 0);
+                    int block = (a[0] == "list") ? 600 : 500;
                     List<string> lines = new List<string>();
                     for (int t = 1; t <= Lists[list].Count; t++)
-                        if (a[0] == "list" || Lists[list][t - 1].IndexOf(a[2], StringComparison.OrdinalIgnoreCase) >= 0)
-                            lines.Add(a[0] == "list" ? Entry(list, t, 600) : Entry(list, t, 500));
-                    writer.WriteLine((a[0] == "list" ? "600|" : "500|") + list + "|" + lines.Count + "|");
+                        if (block == 600 || Lists[list][t - 1].IndexOf(a[2], StringComparison.OrdinalIgnoreCase) >= 0)
+                            lines.Add(Entry(list, t, block));
+                    writer.WriteLine(block + "|" + list + "|" + lines.Count + "|");
                     foreach (string line in lines)
                         writer.WriteLine(line);
                     break;
