@@ -330,7 +330,7 @@ namespace MiniBar2k.Common
             // CurrentRowIndex is -1 when no row is selected. It can also exceed the list after a
             // rebind, so both bounds are checked.
             if (playlistgrid.CurrentRowIndex >= 0 && playlistgrid.CurrentRowIndex < fbp.Count)
-            { FoobarPlaylistItem item = (FoobarPlaylistItem)fbp[playlistgrid.CurrentRowIndex];
+            { FoobarPlaylistItem item = fbp[playlistgrid.CurrentRowIndex];
               fbc.Play(item.PlaylistIndex, item.TrackIndex);
             }
         }
@@ -338,7 +338,7 @@ namespace MiniBar2k.Common
         private void OnQueue(object sender, EventArgs e)
         {
             if (playlistgrid.CurrentRowIndex >= 0 && playlistgrid.CurrentRowIndex < fbp.Count)
-            { FoobarPlaylistItem item = (FoobarPlaylistItem)fbp[playlistgrid.CurrentRowIndex];
+            { FoobarPlaylistItem item = fbp[playlistgrid.CurrentRowIndex];
               // Queuing uses playlist and track indices. Dequeuing uses the item's QueueIndex,
               // which only means something in the queue view.
               fbc.Manager.Queue(item.PlaylistIndex, item.TrackIndex);
@@ -349,7 +349,7 @@ namespace MiniBar2k.Common
         private void OnDequeue(object sender, EventArgs e)
         {
             if (playlistgrid.CurrentRowIndex >= 0 && playlistgrid.CurrentRowIndex < fbp.Count)
-            { FoobarPlaylistItem item = (FoobarPlaylistItem)fbp[playlistgrid.CurrentRowIndex];
+            { FoobarPlaylistItem item = fbp[playlistgrid.CurrentRowIndex];
               fbc.Manager.QueueDel(item.QueueIndex);
               QueueRefreshIfNeeded();
             }
