@@ -578,7 +578,7 @@ namespace MiniBar2k.Common
             
             // The display mode starts at search_full, and the results start empty rather than
             // null.
-            searchdisplaymode = 0;
+            searchdisplaymode = search_full;
             searchresults = new fbcBaseEntry[0];
 
             searchmenuplay    = newMenuItem("Play", searchmenuplayclick);
@@ -679,7 +679,7 @@ namespace MiniBar2k.Common
             // Each tap cycles the mode 0 → 1 → 2 → 0: full, no album, then artist and title.
             searchdisplaymode++;
             if (searchdisplaymode > search_max)
-                searchdisplaymode = 0;
+                searchdisplaymode = search_full;
         
             DisplaySearchResults();
         }
@@ -688,7 +688,7 @@ namespace MiniBar2k.Common
         {
             // Enter (character 13) starts the search. Marking it handled stops the text box from
             // processing the key itself.
-            if (e.KeyChar == 13)
+            if (e.KeyChar == (char)Keys.Enter)
             { e.Handled = true;
               PerformSearch();
             }
@@ -741,7 +741,7 @@ namespace MiniBar2k.Common
             searchbox = null;
             searchdisplay = null;
             searchresults = null;
-            searchdisplaymode = 0;
+            searchdisplaymode = search_full;
             searchmenu = null;
             searchmenuplay = null;
             searchmenuqueue = null;
