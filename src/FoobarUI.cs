@@ -275,10 +275,10 @@ namespace MiniBar2k.Common
                 followplay = false;
               }
 
-            for (int playlistindex = 0; playlistindex < foobarplaylist.MenuItems.Count; playlistindex++) {
+            for (int menuindex = 0; menuindex < foobarplaylist.MenuItems.Count; menuindex++) {
                 // The menu is offset by one because of the Queue item at index 0. Playlist 2
                 // checks menu item 3.
-                foobarplaylist.MenuItems[playlistindex].Checked = ((playlistindex - 1) == entry.PlaylistIndex);
+                foobarplaylist.MenuItems[menuindex].Checked = ((menuindex - 1) == entry.PlaylistIndex);
             }
 
             // Playing a track can change the queue, so an open queue view is reloaded.
@@ -415,14 +415,14 @@ namespace MiniBar2k.Common
         private void playlistselect(object sender, EventArgs e)
         {
             int selected = 0;
-            for (int playlistindex = 0; playlistindex < foobarplaylist.MenuItems.Count; playlistindex++) {
-                if (foobarplaylist.MenuItems[playlistindex] == sender) {
-                    foobarplaylist.MenuItems[playlistindex].Checked = true;
+            for (int menuindex = 0; menuindex < foobarplaylist.MenuItems.Count; menuindex++) {
+                if (foobarplaylist.MenuItems[menuindex] == sender) {
+                    foobarplaylist.MenuItems[menuindex].Checked = true;
                     // This uses the same offset as the menu, so the Queue item gives -1 and the
                     // first playlist gives 0. If the sender is not found, selected stays 0.
-                    selected = playlistindex - 1;
+                    selected = menuindex - 1;
                 } else {
-                    foobarplaylist.MenuItems[playlistindex].Checked = false;
+                    foobarplaylist.MenuItems[menuindex].Checked = false;
                 }
             }
 
