@@ -302,9 +302,8 @@ namespace MiniBar2k.Common
             // offset of one still holds.
             foobarplaylist.MenuItems.Clear();
             foobarplaylist.MenuItems.Add(foobarplaylistqueue);
-            MenuItem playlistitem = null;
             foreach (fbcPlaylist li in lists) {
-                playlistitem = newMenuItem(li.Title, playlistselect);
+                MenuItem playlistitem = newMenuItem(li.Title, playlistselect);
                 playlistitem.Checked = (li.PlaylistIndex == currentindex);
                 foobarplaylist.MenuItems.Add(playlistitem);
             }
